@@ -300,6 +300,8 @@ namespace com.bratanix
                 cmd.CommandText = String.Format("SELECT COUNT(*) FROM {0}", t1);
                 this.records = Convert.ToInt32(Master.executeScalar(cmd, 0));
                 label_recs.Text = this.records.ToString();
+                // Redraws the page label with the new record count.
+                this.currentPage = 0;
             }
             // TableDirect opens the table by name with no SQL, so t1 must be a bare table name,
             // not a query.

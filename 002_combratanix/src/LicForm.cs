@@ -430,7 +430,7 @@ namespace com.bratanix
 				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey (keyName);
 				License = (string)key.GetValue ("License");
 			}
-			else this.Invoke(load_delegate);
+			else load_delegate(this, EventArgs.Empty);
 			if (License == null)
 			{
 				ShowDialog ();
