@@ -105,7 +105,7 @@ namespace com.bratanix.stubs
             string reply;
             if (path == "/pda/ishop_cebace.php") reply = upload(f, files);
             else if (path == "/ishop/ishop_xml.php") reply = query(f);
-            else if (path == "/pda/celicense.php") reply = "STATUS=REFUSED\r\nERR=No license is given for " + f["PROG"] + " " + f["VER"] + " on " + f["ID"] + "\r\n";
+            else if (path == "/pda/celicense.php") reply = "STATUS=REFUSED\nERR=No license is given for " + f["PROG"] + " " + f["VER"] + " on " + f["ID"] + "\n";
             else { send(ns, "404 Not Found", "Not found: " + path); return; }
             send(ns, "200 OK", reply);
         }
@@ -148,9 +148,9 @@ namespace com.bratanix.stubs
         // IWAREHOUSE, IPOSITION, tab-separated; all are stored with ULOGIN, or none.
         private string upload(NameValueCollection f, Dictionary<string, byte[]> files)
         {
-            if (!login(f)) return "ERR=Wrong login or password\r\n";
-            if (f["FUNCTION"] != "1") return "ERR=Unknown function " + f["FUNCTION"] + "\r\n";
-            if (!files.ContainsKey("XFILE")) return "ERR=No file uploaded\r\n";
+            if (!login(f)) return "ERR=Wrong login or password\n";
+            if (f["FUNCTION"] != "1") return "ERR=Unknown function " + f["FUNCTION"] + "\n";
+            if (!files.ContainsKey("XFILE")) return "ERR=No file uploaded\n";
             string[] lines = Encoding.UTF8.GetString(files["XFILE"]).Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             using (SqliteConnection c = new SqliteConnection(db))
             {
@@ -166,7 +166,7 @@ namespace com.bratanix.stubs
                         !DateTime.TryParse(v[4], out dt) || !int.TryParse(v[5], out wh))
                     {
                         tr.Rollback();
-                        return "ERR=Malformed line " + (i + 1) + "\r\n";
+                        return "ERR=Malformed line " + (i + 1) + "\n";
                     }
                     SqliteCommand cmd = c.CreateCommand();
                     cmd.CommandText = "INSERT INTO received VALUES (@u, @c, @s, @n, @q, @d, @w, @p)";
@@ -182,12 +182,12 @@ namespace com.bratanix.stubs
                 }
                 tr.Commit();
             }
-            return "OK=1\r\n";
+            return "OK=1\n";
         }
 
         private string query(NameValueCollection f)
         {
-            if (!login(f)) return "ERR=Wrong login or password\r\n";
+            if (!login(f)) return "ERR=Wrong login or password\n";
             List<string> ps = new List<string>();
             for (int i = 1; f["PARAM" + i] != null; i++) ps.Add(f["PARAM" + i]);
             DataSet ds = new DataSet("NewDataSet");
@@ -202,7 +202,7 @@ namespace com.bratanix.stubs
                     ds.Tables.Add(dt);
                 }
             }
-            catch (Exception ex) { return "ERR=" + ex.Message + "\r\n"; }
+            catch (Exception ex) { return "ERR=" + ex.Message + "\n"; }
             StringWriter sw = new StringWriter();
             ds.WriteXml(sw, XmlWriteMode.WriteSchema);
             return sw.ToString();

@@ -20,7 +20,9 @@ namespace com.bratanix.tests
 
         public static T Get<T>(object o, string name)
         {
-            return (T)o.GetType().GetField(name, Any).GetValue(o);
+            Type t = o.GetType();
+            while (t.GetField(name, Any) == null) t = t.BaseType;
+            return (T)t.GetField(name, Any).GetValue(o);
         }
 
         public static object Call(object o, string name, params object[] args)
