@@ -28,8 +28,8 @@ namespace com.bratanix.stubs
 
         public static void Main(string[] args)
         {
-            Start(Convert.ToInt32(args[0]), args.Length > 1 ? args[1] : "host.db");
-            Console.WriteLine("Listening on 127.0.0.1:" + args[0]);
+            HostStandIn h = Start(Convert.ToInt32(args[0]), args.Length > 1 ? args[1] : "host.db");
+            Console.WriteLine("Listening on 127.0.0.1:" + h.Port);
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -51,7 +51,7 @@ namespace com.bratanix.stubs
             return h;
         }
 
-        public void Stop() { listener.Stop(); }
+        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
         private void serve()
         {

@@ -9,20 +9,17 @@ using com.bratanix.stubs;
 namespace com.bratanix.tests
 {
     /// <summary>
-    /// The web host stand-in, started once on the port of http_proxy (set here when the
-    /// environment has none), with a reseller 100 / "secret" of agent 7.
+    /// The web host stand-in, started once on a free loopback port, which http_proxy names;
+    /// it has a reseller 100 / "secret" of agent 7.
     /// </summary>
     static class Host
     {
         public static readonly string DbFile = Path.Combine(Path.GetTempPath(), "host-" + Guid.NewGuid().ToString("N") + ".db");
-        public static readonly string Address;
+        public static readonly string Address = "127.0.0.1:" + HostStandIn.Start(0, DbFile).Port;
 
         static Host()
         {
-            if (Environment.GetEnvironmentVariable("http_proxy") == null)
-                Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:18080");
-            Address = new Uri(Environment.GetEnvironmentVariable("http_proxy")).Authority;
-            HostStandIn.Start(new Uri("http://" + Address).Port, DbFile);
+            Environment.SetEnvironmentVariable("http_proxy", "http://" + Address);
             Query("INSERT INTO reseller VALUES (100, 'secret', 7)");
         }
 
