@@ -160,7 +160,7 @@ namespace com.bratanix
             // 
             this.buttonX.Location = new System.Drawing.Point(175, 9);
             this.buttonX.Name = "buttonX";
-            this.buttonX.Size = new System.Drawing.Size(22, 20);
+            this.buttonX.Size = new System.Drawing.Size(22, 22);
             this.buttonX.TabIndex = 5;
             this.buttonX.Text = "x";
             this.buttonX.Click += new System.EventHandler(this.buttonX_Click);
@@ -620,6 +620,20 @@ namespace com.bratanix
                 this.Close();
             }
             return;
+        }
+
+        /// <summary>
+        /// The desktop grid keeps Escape to itself, where the device's grid hands it on, so the
+        /// form takes it first.
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData == Keys.Escape)
+            {
+                dataGrid1_KeyDown(dataGrid1, new KeyEventArgs(keyData));
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         private void dataGrid1_KeyDown(object sender, KeyEventArgs e)

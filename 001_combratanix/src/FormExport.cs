@@ -831,7 +831,7 @@ namespace com.bratanix
             // 
             this.button1.Location = new System.Drawing.Point(3, 215);
             this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(100, 20);
+            this.button1.Size = new System.Drawing.Size(100, 22);
             this.button1.TabIndex = 4;
             this.button1.Text = "Send WEB";
             this.button1.Click += new System.EventHandler(this.send_data);
@@ -847,7 +847,7 @@ namespace com.bratanix
             // 
             this.button2.Location = new System.Drawing.Point(109, 215);
             this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(100, 20);
+            this.button2.Size = new System.Drawing.Size(100, 22);
             this.button2.TabIndex = 9;
             this.button2.Text = "Export Ascii";
             this.button2.Click += new System.EventHandler(this.export_ascii);
@@ -928,6 +928,7 @@ namespace com.bratanix
             this.Name = "FormExport";
             this.Text = "Send data";
             this.Load += new System.EventHandler(this.Form5_Load);
+            this.KeyPreview = true;
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FormExport_KeyDown);
             this.panel1.ResumeLayout(false);
             this.ResumeLayout(false);
