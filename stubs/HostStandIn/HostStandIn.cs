@@ -40,9 +40,9 @@ namespace com.bratanix.stubs
         {
             HostStandIn h = new HostStandIn();
             h.db = "Data Source=" + dbFile;
-            h.execute("CREATE TABLE IF NOT EXISTS reseller (RESELID INT PRIMARY KEY, PASSWD NVARCHAR(20), AGENTID INT)", null);
+            h.execute("CREATE TABLE IF NOT EXISTS reseller (RESELID INT PRIMARY KEY, PASSWD NVARCHAR(20), AGENTID INT)");
             h.execute("CREATE TABLE IF NOT EXISTS received (ULOGIN NVARCHAR(20), ICODE NVARCHAR(50), ISUBCODE NVARCHAR(20), " +
-                "IUNIT NVARCHAR(10), IQUA NUMERIC(15,4), ITRANSDAYTI DATETIME, IWAREHOUSE INT, IPOSITION NVARCHAR(50))", null);
+                "IUNIT NVARCHAR(10), IQUA NUMERIC(15,4), ITRANSDAYTI DATETIME, IWAREHOUSE INT, IPOSITION NVARCHAR(50))");
             h.listener = new TcpListener(IPAddress.Loopback, port);
             h.listener.Start();
             Thread t = new Thread(h.serve);
@@ -228,12 +228,12 @@ namespace com.bratanix.stubs
             }
         }
 
-        private void execute(string sql, string[] ps)
+        private void execute(string sql)
         {
             using (SqliteConnection c = new SqliteConnection(db))
             {
                 c.Open();
-                command(c, sql, ps ?? new string[0]).ExecuteNonQuery();
+                command(c, sql).ExecuteNonQuery();
             }
         }
     }

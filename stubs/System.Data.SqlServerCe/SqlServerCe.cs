@@ -163,7 +163,6 @@ namespace System.Data.SqlServerCe
             {
                 if (row[i] is long) return "INT";
                 if (row[i] is double) return "NUMERIC";
-                if (row[i] is DateTime) return "DATETIME";
             }
             return "NVARCHAR";
         }
