@@ -542,6 +542,7 @@ namespace com.bratanix
             {
                 Master.ShowMessage(ex.Message);
             }
+            sqlCommand.Dispose();
             return;
          }
 

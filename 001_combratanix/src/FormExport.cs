@@ -241,9 +241,10 @@ namespace com.bratanix
             char[] delimiterChars = {','};
             string DF = "yyyyMMddHHmmss";
             double x;
+            SqlCeDataReader reader = null;
             try
             {
-                SqlCeDataReader reader = cmd.ExecuteReader();
+                reader = cmd.ExecuteReader();
                 show_mem();
                 while (reader.Read())
                 {
@@ -321,6 +322,7 @@ namespace com.bratanix
                     }
                     else
                     {
+                        bool first = true;
                         for (ii = 0; ii < nvcOut.Count; ii++)
                         {
                             fld = nvcOut.GetKey(ii);
@@ -377,8 +379,9 @@ namespace com.bratanix
                             {
                                 sstr = "";
                             }
+                            if (!first) sw.Write(delim);
                             sw.Write(sstr);
-                            if (ii < nvcOut.Count - 1) sw.Write(delim);
+                            first = false;
                         }
                         //
                         sw.WriteLine("");
@@ -394,6 +397,8 @@ namespace com.bratanix
             }
             catch (Exception ex)
             {
+                if (reader != null) reader.Close();
+                cmd.Dispose();
                 Master.ShowMessage(ex.Message);
             }
             show_mem();
@@ -427,9 +432,10 @@ namespace com.bratanix
             //
             show_mem();
             int k = 0;
+            SqlCeDataReader reader = null;
             try
             {
-                SqlCeDataReader reader = cmd.ExecuteReader();
+                reader = cmd.ExecuteReader();
                 show_mem();
                 while (reader.Read())
                 {
@@ -492,6 +498,9 @@ namespace com.bratanix
             }
             catch (Exception ex)
             {
+                if (sw != null) sw.Close();
+                if (reader != null) reader.Close();
+                cmd.Dispose();
                 Master.ShowMessage(ex.Message);
             }
             //
@@ -525,7 +534,7 @@ namespace com.bratanix
         {
             int ifrm;
             NameValueCollection nvc;
-            string send_url = "http://" + Master.hostIP + "/pda/ishop_cebace.php";
+            string send_url = "https://" + Master.hostIP + "/pda/ishop_cebace.php";
             //
             nvc = new NameValueCollection();
             nvc.Add("RESELID", Master.syncUsr);
@@ -569,7 +578,7 @@ namespace com.bratanix
             int ii;
             int ftr = -1;
             NameValueCollection nvc;
-            string send_url = "http://" + Master.hostIP + "/pda/ishop_cebace.php";
+            string send_url = "https://" + Master.hostIP + "/pda/ishop_cebace.php";
             //
             nvc = new NameValueCollection();
             nvc.Add("RESELID", Master.syncUsr);

@@ -326,18 +326,20 @@ namespace com.bratanix
         public static Hashtable ReadIniFile() {
             Hashtable ht = new Hashtable();
             if(IniFile==string.Empty) return null;
+            System.IO.StreamReader f = null;
             try {
                 FileInfo fl=new FileInfo(IniFile);
                 if(fl.Exists) {
-                    System.IO.StreamReader f = new System.IO.StreamReader(IniFile);
+                    f = new System.IO.StreamReader(IniFile);
                     string l1;
                     while((l1=f.ReadLine())!=null) {
-                        string[] ss=l1.Trim().Split('=');if(ss.Length==2) { ht.Add(ss[0],ss[1]);}
+                        string[] ss=l1.Trim().Split('=');if(ss.Length==2) { ht[ss[0]]=ss[1];}
                     }
                     f.Close();
                 }
             }
             catch {}
+            finally { if(f!=null) f.Close(); }
             return ht;
         }
 
@@ -365,7 +367,7 @@ namespace com.bratanix
 
 
         public static bool hostReadAgentId() {
-            string url = "http://" + hostIP + "/ishop/ishop_xml.php";
+            string url = "https://" + hostIP + "/ishop/ishop_xml.php";
             NameValueCollection nvc = new NameValueCollection();
             nvc.Add("RESELID", syncUsr);
             nvc.Add("REPASS", syncPwd);

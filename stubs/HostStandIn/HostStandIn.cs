@@ -1,10 +1,13 @@
-// Stand-in for the program's web host, which can't be had here: a small HTTP server on a loopback
-// port with its own SQLite database. It does the work of the addresses the program calls:
+// Stand-in for the program's web host, which can't be had here: a small HTTPS server on a loopback
+// port with its own SQLite database and the self-signed certificate host.pfx (host.crt, for 127.0.0.1).
+// It does the work of the addresses the program calls:
 //   /pda/ishop_cebace.php  FUNCTION=1 stores the uploaded movements (XFILE) and answers OK=1;
 //   /ishop/ishop_xml.php   runs QUERY with its ? marks bound to PARAM1, PARAM2, ... and answers
 //                          the rows as DataSet XML with schema;
 //   /pda/celicense.php     the licence server, which always refuses: it gives no licence.
 // Requests sent through it as a proxy (http_proxy) arrive in proxy form and are served the same.
+// The upload and the query carry the reseller's password and are served over TLS only; plain HTTP
+// on the same port serves the licence address alone.
 // Usage: mono HostStandIn.exe PORT [DBFILE]   (DBFILE defaults to host.db)
 using System;
 using System.Collections.Generic;
@@ -12,7 +15,9 @@ using System.Collections.Specialized;
 using System.Data;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -25,6 +30,7 @@ namespace com.bratanix.stubs
         private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
         private TcpListener listener;
         private string db;
+        public X509Certificate2 Certificate { get; private set; }
 
         public static void Main(string[] args)
         {
@@ -43,6 +49,7 @@ namespace com.bratanix.stubs
             h.execute("CREATE TABLE IF NOT EXISTS reseller (RESELID INT PRIMARY KEY, PASSWD NVARCHAR(20), AGENTID INT)");
             h.execute("CREATE TABLE IF NOT EXISTS received (ULOGIN NVARCHAR(20), ICODE NVARCHAR(50), ISUBCODE NVARCHAR(20), " +
                 "IUNIT NVARCHAR(10), IQUA NUMERIC(15,4), ITRANSDAYTI DATETIME, IWAREHOUSE INT, IPOSITION NVARCHAR(50))");
+            h.Certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.pfx"), "");
             h.listener = new TcpListener(IPAddress.Loopback, port);
             h.listener.Start();
             Thread t = new Thread(h.serve);
@@ -62,13 +69,25 @@ namespace com.bratanix.stubs
                 catch (SocketException) { return; }
                 using (c)
                 {
-                    try { handle(c.GetStream()); }
+                    try
+                    {
+                        // A connection that opens with a TLS handshake record (0x16) is served over TLS.
+                        Stream s = c.GetStream();
+                        byte[] b = new byte[1];
+                        if (c.Client.Receive(b, SocketFlags.Peek) == 1 && b[0] == 0x16)
+                        {
+                            SslStream ssl = new SslStream(s);
+                            ssl.AuthenticateAsServer(Certificate);
+                            s = ssl;
+                        }
+                        handle(s);
+                    }
                     catch (Exception ex) { Console.Error.WriteLine(ex.Message); }
                 }
             }
         }
 
-        private void handle(NetworkStream ns)
+        private void handle(Stream ns)
         {
             // The head up to the empty line, then Content-Length bytes of body.
             List<byte> head = new List<byte>();
@@ -103,6 +122,7 @@ namespace com.bratanix.stubs
             else if (ctype.StartsWith("application/x-www-form-urlencoded")) f.Add(HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body)));
 
             string reply;
+            if (!(ns is SslStream) && path != "/pda/celicense.php") { send(ns, "403 Forbidden", "HTTPS only: " + path); return; }
             if (path == "/pda/ishop_cebace.php") reply = upload(f, files);
             else if (path == "/ishop/ishop_xml.php") reply = query(f);
             else if (path == "/pda/celicense.php") reply = "STATUS=REFUSED\nERR=No license is given for " + f["PROG"] + " " + f["VER"] + " on " + f["ID"] + "\n";
@@ -110,7 +130,7 @@ namespace com.bratanix.stubs
             send(ns, "200 OK", reply);
         }
 
-        private static void send(NetworkStream ns, string status, string text)
+        private static void send(Stream ns, string status, string text)
         {
             byte[] b = text == null ? new byte[0] : Encoding.UTF8.GetBytes(text);
             string h = "HTTP/1.1 " + status + "\r\n";

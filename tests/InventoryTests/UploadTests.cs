@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Windows.Forms;
 using Mono.Data.Sqlite;
 using Xunit;
@@ -10,15 +11,17 @@ namespace com.bratanix.tests
 {
     /// <summary>
     /// The web host stand-in, started once on a free loopback port, which http_proxy names;
-    /// it has a reseller 100 / "secret" of agent 7.
+    /// it has a reseller 100 / "secret" of agent 7. This test process trusts its certificate.
     /// </summary>
     static class Host
     {
         public static readonly string DbFile = Path.Combine(Path.GetTempPath(), "host-" + Guid.NewGuid().ToString("N") + ".db");
-        public static readonly string Address = "127.0.0.1:" + HostStandIn.Start(0, DbFile).Port;
+        static readonly HostStandIn standIn = HostStandIn.Start(0, DbFile);
+        public static readonly string Address = "127.0.0.1:" + standIn.Port;
 
         static Host()
         {
+            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => c.GetCertHashString() == standIn.Certificate.GetCertHashString();
             Environment.SetEnvironmentVariable("http_proxy", "http://" + Address);
             Query("INSERT INTO reseller VALUES (100, 'secret', 7)");
         }
