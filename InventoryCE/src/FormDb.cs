@@ -233,8 +233,8 @@ namespace com.bratanix
             this.MinimizeBox = false;
             this.Name = "FormDb";
             this.Text = "Table info";
-            this.Load += new System.EventHandler(this.Form4_Load);
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.Form4_Closing);
+            this.Load += new System.EventHandler(this.FormDb_Load);
+            this.Closing += new System.ComponentModel.CancelEventHandler(this.FormDb_Closing);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FormDb_KeyDown);
             this.groupBox1.ResumeLayout(false);
             this.ResumeLayout(false);
@@ -274,7 +274,7 @@ namespace com.bratanix
             }
 		}
 
-        private void Form4_Load(object sender, System.EventArgs e)
+        private void FormDb_Load(object sender, System.EventArgs e)
         {
             rearrange_form();
             reset_lang();
@@ -609,7 +609,7 @@ namespace com.bratanix
             fill_datagrid();
         }
 
-        private void Form4_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void FormDb_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
         }
 

@@ -44,7 +44,7 @@ namespace com.bratanix
             this.Close();
         }
 
-        private void Form5_Load(object sender, System.EventArgs e)
+        private void FormExport_Load(object sender, System.EventArgs e)
         {
             reset_lang();
             update_labelOf(false);
@@ -936,7 +936,7 @@ namespace com.bratanix
             this.Menu = this.mainMenu1;
             this.Name = "FormExport";
             this.Text = "Send data";
-            this.Load += new System.EventHandler(this.Form5_Load);
+            this.Load += new System.EventHandler(this.FormExport_Load);
             this.KeyPreview = true;
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FormExport_KeyDown);
             this.panel1.ResumeLayout(false);

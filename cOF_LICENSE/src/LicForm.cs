@@ -391,29 +391,29 @@ namespace com.bratanix
 			// cm1
 			// 
 			this.cm1.Text = "1";
-			this.cm1.Click += new System.EventHandler(this.cm4_Click);
+			this.cm1.Click += new System.EventHandler(this.JobMenu_Click);
 			// 
 			// cm2
 			// 
 			this.cm2.Text = "2";
-			this.cm2.Click += new System.EventHandler(this.cm4_Click);
+			this.cm2.Click += new System.EventHandler(this.JobMenu_Click);
 			// 
 			// cm3
 			// 
 			this.cm3.Text = "3";
-			this.cm3.Click += new System.EventHandler(this.cm4_Click);
+			this.cm3.Click += new System.EventHandler(this.JobMenu_Click);
 			// 
 			// cm4
 			// 
 			this.cm4.Text = "4";
-			this.cm4.Click += new System.EventHandler(this.cm4_Click);
+			this.cm4.Click += new System.EventHandler(this.JobMenu_Click);
 			// 
-			// Form1
+			// LicForm
 			// 
 			this.ClientSize = new System.Drawing.Size(234, 310);
 			this.Controls.Add(this.tabControl1);
 			this.Text = "Αδεια Χρήσης";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.LicForm_Closing);
 			this.Load += new System.EventHandler(this.LicForm_Load);
 		}
 		#endregion
@@ -770,7 +770,7 @@ namespace com.bratanix
 			}
 		}
 
-		private void Form1_Closing(object  sender, System.ComponentModel.CancelEventArgs e)
+		private void LicForm_Closing(object  sender, System.ComponentModel.CancelEventArgs e)
 		{
 			if (tabControl1.SelectedIndex == 1)
 			{
@@ -800,7 +800,7 @@ namespace com.bratanix
 			JobMenu.Show (sender as Control, new Point(0,0));
 		}
 
-		private void cm4_Click(object sender, System.EventArgs e)
+		private void JobMenu_Click(object sender, System.EventArgs e)
 		{
 			if (sender.Equals (cm1)) buttonImp_Click(buttonImp, e);
 			else if (sender.Equals (cm2)) buttonGet_Click(buttonGet, e);
