@@ -411,18 +411,16 @@ namespace com.bratanix
         private void fill_datagrid()
         {
             Master.connect();
-            String s1, s2, t1;
+            String s1, s2;
 
             switch (queryNo)
             {
                 case 1:
-                    t1 = "ishop_item";
-                    fill_from_table(t1);
+                    fill_from_table("ishop_item");
                     menuDel.Enabled = false;
                     break;
                 case 2:
-                    t1 = "ishop_subitem";
-                    fill_from_table(t1);
+                    fill_from_table("ishop_subitem");
                     menuDel.Enabled = false;
                     break;
                 case 3:

@@ -655,7 +655,7 @@ namespace com.bratanix
             if (cmd == null)
                 return;
             //
-            cmd.CommandText = string.Format("DELETE FROM ishop_transact");
+            cmd.CommandText = "DELETE FROM ishop_transact";
             try
             {
                 cmd.ExecuteNonQuery();

@@ -335,7 +335,6 @@ namespace com.bratanix
                     while((l1=f.ReadLine())!=null) {
                         string[] ss=l1.Trim().Split('=');if(ss.Length==2) { ht[ss[0]]=ss[1];}
                     }
-                    f.Close();
                 }
             }
             catch {}

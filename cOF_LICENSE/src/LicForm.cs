@@ -121,11 +121,10 @@ namespace com.bratanix
 			label7.Text = rs.GetString("olExpires");
 			label8.Text = rs.GetString("olStatus");
 			label9.Text = rs.GetString("olLic");
-			string rms;
-			cm1.Text = buttonImp.Text = rms = rs.GetString("olImport");
-			cm3.Text = buttonExp.Text = rms = rs.GetString("olExport");
-			cm2.Text = buttonGet.Text = rms = rs.GetString("olGet");
-			cm4.Text = buttonOK.Text = rms = rs.GetString("olOK");
+			cm1.Text = buttonImp.Text = rs.GetString("olImport");
+			cm3.Text = buttonExp.Text = rs.GetString("olExport");
+			cm2.Text = buttonGet.Text = rs.GetString("olGet");
+			cm4.Text = buttonOK.Text = rs.GetString("olOK");
 			tabPage1.Text = rs.GetString("olLocalData");
 			tabPage2.Text = rs.GetString("olInternet");
 			buttonApp.Text = rs.GetString("olApply");
